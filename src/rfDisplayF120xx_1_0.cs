@@ -281,11 +281,12 @@ namespace rfDisplayF120xx
                 // Stop Timer
                 timer1.Stop();
 
+                // Stop the thread: end its loop before the socket closes under it
+                ContinueReceive = false;
+
                 // Close Socket
                 udpSocket.Close();
 
-                // Stop the thread
-                ContinueReceive = false;
                 telemCaptureThread.Interrupt();
                 if (telemCaptureThread.IsAlive)
                     telemCaptureThread.Abort();
