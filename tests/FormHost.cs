@@ -63,7 +63,10 @@ namespace rfDisplayF120xx.Tests
             BitConverter.GetBytes(gear).CopyTo(packet, 132);
             BitConverter.GetBytes(lap).CopyTo(packet, 144);
             BitConverter.GetBytes(engineRate).CopyTo(packet, 148);
-            new UdpClient().Send(packet, length, "127.0.0.1", 20777);
+            using (UdpClient game = new UdpClient())
+            {
+                game.Send(packet, length, "127.0.0.1", 20777);
+            }
         }
     }
 }
