@@ -15,7 +15,16 @@ namespace rfDisplayF120xx.Tests
         [Fact]
         public void Start_ThenCloseFreesTheDisplayPort()
         {
-            using (new FormHost()) { }
+            // Close while the receive thread waits for the game's next datagram, many times over:
+            // each close must end that thread without an error
+            for (int i = 0; i < 200; i++)
+            {
+                using (new FormHost())
+                {
+                    FormHost.Game(3, 1550, 55.5f, 2);
+                    Thread.Sleep(5);
+                }
+            }
             TcpListener again = new TcpListener(IPAddress.Any, 6000);
             again.Start();
             again.Stop();
