@@ -41,7 +41,7 @@ namespace rfDisplayF120xx
         private IniFile ini;
 
         string telemetry;
-        bool bReveive = false;
+        bool bReceive = false;
         int rfDisplayPort = 6000;
         int iRefresh = 10;
 
@@ -92,7 +92,7 @@ namespace rfDisplayF120xx
             if (server.isClientConnected())
             {
                 pictureBox1.Image = Properties.Resources.sgreen;
-                if (bReveive == true)
+                if (bReceive == true)
                 {
                     // Display on rfDisplay F120xx
                     SendDisplay();
@@ -244,7 +244,7 @@ namespace rfDisplayF120xx
                     }
                     // Once set, this flag is never cleared, so frames keep going out with the last
                     // packet after the game stops sending.
-                    bReveive = true;
+                    bReceive = true;
                     // Start timer
                     if (timer1.Enabled == false)
                     {
