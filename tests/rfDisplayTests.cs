@@ -10,7 +10,7 @@ using Xunit;
 
 namespace rfDisplayF120xx.Tests
 {
-    public class JobTests
+    public class rfDisplayTests
     {
         [Fact]
         public void Start_ThenCloseFreesTheDisplayPort()

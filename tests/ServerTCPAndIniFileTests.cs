@@ -7,7 +7,7 @@ using Xunit;
 
 namespace rfDisplayF120xx.Tests
 {
-    public class RuleTests
+    public class ServerTCPAndIniFileTests
     {
         [Fact]
         public void ServerTCP_FailedWriteFreesTheLinkForTheNextClient()
@@ -39,9 +39,9 @@ namespace rfDisplayF120xx.Tests
         [Fact]
         public void IniFile_MissingNotANumberAndWrite()
         {
-            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "rules.ini");
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "test.ini");
             File.Delete(path);
-            IniFile ini = new IniFile("rules");
+            IniFile ini = new IniFile("test");
             Assert.Equal("", ini.Read("Speed", "rfDisplay"));
             Assert.Equal(-1, ini.ReadInt("Port", "rfDisplay"));
 
