@@ -8,7 +8,6 @@ using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.IO.Ports;
-using rfDisplayF120xx;
 
 
 namespace rfDisplayF120xx
